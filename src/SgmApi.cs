@@ -31,8 +31,9 @@ namespace time.track.logic
             {
                 _url += "/";
             }
-            // The HttpClient is static, so every new SgmApi replaces the shared client; the latest
-            // instance's URL wins for all.
+            // The HttpClient is static, so every new SgmApi disposes and replaces the shared client
+            // (with its handler); the latest instance's URL wins for all.
+            client?.Dispose();
             client = new HttpClient(handler)
             {
                 BaseAddress = new Uri(_url),
