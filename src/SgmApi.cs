@@ -105,7 +105,7 @@ namespace time.track.logic
             return result;
         }
 
-        private void doSomething(string idEmployee, string idTaskManagement, string code, string task, DateTime startDate, DateTime stopDate, ref DataTable result)
+        private void AddWorkResumeHoursOnTask(string idEmployee, string idTaskManagement, string code, string task, DateTime startDate, DateTime stopDate, ref DataTable result)
         {
             DataTable workResume = _logic.DbMethods.GetWorkResume(startDate, stopDate, idEmployee, "", false, false, false, false, false);
             if (workResume != null)
