@@ -170,20 +170,20 @@ namespace time.track.logic
             string message = "";
             try
             {
-                string test = "[";
+                string json = "[";
                 foreach (DataRow row in dt.Rows)
                 {
-                    if (test.Length > 1)
+                    if (json.Length > 1)
                     {
-                        test += ",";
+                        json += ",";
                     }
 
                     // workOrderId is written without quotes, so the task code is sent as a raw
                     // JSON value and must be valid as one.
-                    test += string.Format("{{ \"workOrderId\": {0},\"date\": \"{1}\",\"duration\": \"{2}\",\"employeeCode\": \"{3}\"}}", row["taskCode"], row["date"], row["duration"], row["number"]);
+                    json += string.Format("{{ \"workOrderId\": {0},\"date\": \"{1}\",\"duration\": \"{2}\",\"employeeCode\": \"{3}\"}}", row["taskCode"], row["date"], row["duration"], row["number"]);
                 }
-                test += "]";
-                var httpContent = new StringContent(test, Encoding.UTF8, "application/json");
+                json += "]";
+                var httpContent = new StringContent(json, Encoding.UTF8, "application/json");
                 var response = await client.PostAsync("api/WorkOrderEmployeeTimes/Multiple", httpContent).ConfigureAwait(false);
                 var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
