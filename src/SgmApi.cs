@@ -77,7 +77,7 @@ namespace time.track.logic
                 {
                     for(int j = 0; j < employees.Rows.Count; j++)
                     {
-                        TimeSpan employeeHoursOnTask = new TimeSpan(0, 0, 0);
+                        TimeSpan employeeHoursOnTask = TimeSpan.Zero;
                         DateTime date = Convert.ToDateTime(employees.Rows[j]["date"]);
                         string number = employees.Rows[j]["idEmployee"].ToString();
                         // Looks back up to one day before the exit, ending one second before it,
@@ -112,7 +112,7 @@ namespace time.track.logic
             {
                 for (int i = 0; i < workResume.Rows.Count; i++)
                 {
-                    TimeSpan employeeHoursOnTask = new TimeSpan(0, 0, 0);
+                    TimeSpan employeeHoursOnTask = TimeSpan.Zero;
                     DateTime startOfDay = Convert.ToDateTime(workResume.Rows[i]["startOfDay"]);
                     DateTime endOfDay = Convert.ToDateTime(workResume.Rows[i]["endOfDay"]);
                     DataTable movs = _logic.DbMethods.GetLastEmployeeMovimentsFromintervalWithWorkCode(idEmployee, startOfDay, endOfDay, code);
